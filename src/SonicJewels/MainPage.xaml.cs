@@ -15,7 +15,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using SonicJewels.Crypto;
@@ -31,7 +30,7 @@ namespace SonicJewels
         public ImportPage ImportPage;
         public SettingsPage SettingsPage;
         public GameListPage GameListPage;
-        public GamePage GamePage;
+        public Pages.GamePage GamePage;
         public bool isLoaded = false;
 
         // Constructeur
@@ -128,7 +127,7 @@ namespace SonicJewels
                         SettingsPage.Visibility = System.Windows.Visibility.Collapsed;
                         GameListPage = new GameListPage();
                         GameListPage.Visibility = System.Windows.Visibility.Collapsed;
-                        GamePage = new GamePage();
+                        GamePage = new Pages.GamePage();
                         GamePage.Visibility = System.Windows.Visibility.Collapsed;
 
                         NavigationControl.Items.Add(ImportSignInPage);

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using Microsoft.Phone.Controls.Primitives;
-using System.Device.Location;
 using SonicJewels;
 
 namespace BelteZo.Controls

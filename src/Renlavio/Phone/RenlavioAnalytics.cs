@@ -2,7 +2,6 @@ using Microsoft.Phone.Info;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO.IsolatedStorage;
-using Microsoft.Phone.Net.NetworkInformation;
 using System.Windows.Markup;
 
 namespace Renlavio.Phone

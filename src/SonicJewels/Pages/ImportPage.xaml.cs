@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using Microsoft.Xna.Framework;
@@ -80,7 +79,7 @@ namespace SonicJewels.Pages
         public override void EnteredControl(AnimationDirections direction)
         {
             base.EnteredControl(direction);
-            if (direction == AnimationDirections.In)
+            if (direction == AnimationDirections.Naviguation)
             {
                 if (App.MainViewModel.SelectedSkyDriveFolder == null)
                 {
