@@ -113,16 +113,16 @@ namespace PhoneHost
             Application.Theme = Theme();
         }
 
-        /// <summary>A new process: the app's static fields back to their start values.</summary>
+        /// <summary>
+        /// A new process: the app's static fields back to their defaults. A type with a static
+        /// constructor keeps its fields, as .NET can't run that constructor again.
+        /// </summary>
         private static void ResetStatics(Assembly assembly)
         {
-            foreach (Type type in assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
-            {
+            foreach (Type type in assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition && (t.TypeInitializer == null || t.Attributes.HasFlag(TypeAttributes.BeforeFieldInit))))
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                     if (!field.IsLiteral && !field.IsInitOnly)
                         field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-                if (type.TypeInitializer != null) type.TypeInitializer.Invoke(null, null);
-            }
         }
 
         private static ResourceDictionary Theme()
@@ -474,7 +474,6 @@ namespace PhoneHost
         {
             if (element.Visibility == Visibility.Collapsed) return;
             var line = new StringBuilder();
-            if (element is Control && !((Control)element).IsEnabled) line.Append(" (disabled)");
             if (element is TextBlock) line.Append(" \"" + ((TextBlock)element).Text + "\"");
             var box = element as TextBox;
             if (box != null)
@@ -488,11 +487,16 @@ namespace PhoneHost
             var content = element as ContentControl;
             if (content != null && Text(content.Content) != null && !(content.Content is UIElement)) line.Append(" \"" + Text(content.Content) + "\"");
             if (element is PivotItem) line.Append(" header \"" + Text(((PivotItem)element).Header) + "\"");
-            if (element is Pivot) line.Append(" \"" + Text(((Pivot)element).Title) + "\"");
+            var pivot = element as Pivot;
+            if (pivot != null)
+                line.Append(" \"" + Text(pivot.Title) + "\" " + string.Join(" ", pivot.Items.OfType<PivotItem>().Select(i => "[" + Text(i.Header) + "]")));
             var image = element as Image;
             if (image != null && image.Source is System.Windows.Media.Imaging.BitmapImage)
                 line.Append(" " + ((System.Windows.Media.Imaging.BitmapImage)image.Source).UriSource);
             bool quiet = element is Panel && element.Name == null;
+            if (element is Control && !((Control)element).IsEnabled) line.Append(" (disabled)");
+            var parentSelector = element.Parent as Selector;
+            if (parentSelector != null && parentSelector.SelectedItem == element) line.Append(" (selected)");
             if (!quiet)
                 text.Append(' ', depth * 2).Append(element.GetType().Name).Append(element.Name != null ? " #" + element.Name : "").Append(line).Append('\n');
             int inner = quiet ? depth : depth + 1;
@@ -503,8 +507,9 @@ namespace PhoneHost
                 foreach (object item in items.ShownItems.Where(i => !(i is UIElement)))
                     text.Append(' ', inner * 2).Append(selector != null && Equals(selector.SelectedItem, item) ? "* " : "- ").Append(ItemText(items, item)).Append('\n');
             }
+            var templated = element as Control;
             foreach (var child in element.TreeChildren.OfType<FrameworkElement>())
-                if (!(element is Pivot) || ((Pivot)element).SelectedItem == child)
+                if ((!(element is Pivot) || ((Pivot)element).SelectedItem == child) && !(element is ItemsControl && child == templated.TemplateRoot))
                     Describe(child, inner, text);
         }
 
