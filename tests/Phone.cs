@@ -45,9 +45,48 @@ namespace SonicJewels.Tests
             using (var store = Store) return store.GetFileNames(pattern).OrderBy(f => f).ToArray();
         }
 
+        /// <summary>A JPEG of the given size, as the play page saves its screenshots.</summary>
+        internal static byte[] Jpeg(int width, int height)
+        {
+            using (var stream = new MemoryStream())
+            {
+                System.Windows.Media.Imaging.Extensions.SaveJpeg(new System.Windows.Media.Imaging.WriteableBitmap(width, height), stream, width, height, 0, 80);
+                return stream.ToArray();
+            }
+        }
+
         internal static Game Row(string id) { return MainDataContext.ReadGame(id); }
 
         /// <summary>The screen of MainPage's navigation that is shown.</summary>
         internal static bool Shows(this Host host, string screen) { return host.Dump().Contains("      " + screen + "\n") || host.Dump().Contains("      " + screen + " #"); }
+    }
+}
+
+namespace SonicJewels.Tests
+{
+    using PhoneHost;
+    using SonicJewels.ViewModels;
+
+    internal static class Games
+    {
+        /// <summary>Adds a game as a download does: the file in Downloads/, then the app's CreateGame.</summary>
+        internal static GameViewModel Add(Host host, string fileName, params byte[] content)
+        {
+            Phone.Write("Downloads/" + fileName, content);
+            var game = host.Invoke(() => App.MainViewModel.CreateGame("Downloads/" + fileName));
+            host.WaitIdle();
+            return game;
+        }
+
+        /// <summary>Records play on a game as the play page does when it's left.</summary>
+        internal static void Played(Host host, GameViewModel game, System.DateTime last, long ticks)
+        {
+            host.Invoke(() =>
+            {
+                game.LastPlayedTime = last;
+                game.TotalPlayedTick = ticks;
+                App.MainViewModel.WriteGame(game);
+            });
+        }
     }
 }

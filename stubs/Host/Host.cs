@@ -407,10 +407,10 @@ namespace PhoneHost
             var shown = root == null ? new List<FrameworkElement>() : FrameworkElement.Subtree(root).Where(IsShown).ToList();
             FrameworkElement element = shown.FirstOrDefault(e => e.Name == target)
                 ?? shown.FirstOrDefault(e => e is ButtonBase && Text(((ButtonBase)e).Content) == target)
-                ?? shown.FirstOrDefault(e => e is PivotItem && Text(((PivotItem)e).Header) == target)
+                ?? shown.OfType<Pivot>().SelectMany(p => p.Items.OfType<PivotItem>()).FirstOrDefault(e => Text(e.Header) == target)
                 ?? shown.FirstOrDefault(e => e is TextBlock && ((TextBlock)e).Text == target);
             if (element == null) throw new InvalidOperationException("Nothing named or showing '" + target + "' is on the screen.");
-            CheckEnabled(element);
+            CheckEnabled(element is PivotItem ? (FrameworkElement)element.Parent : element);
             return element;
         }
 
@@ -489,7 +489,7 @@ namespace PhoneHost
             if (element is PivotItem) line.Append(" header \"" + Text(((PivotItem)element).Header) + "\"");
             var pivot = element as Pivot;
             if (pivot != null)
-                line.Append(" \"" + Text(pivot.Title) + "\" " + string.Join(" ", pivot.Items.OfType<PivotItem>().Select(i => "[" + Text(i.Header) + "]")));
+                line.Append(" \"" + Text(pivot.Title) + "\" " + string.Join(" ", pivot.Items.OfType<PivotItem>().Select(i => "[" + Text(i.Header) + (i.IsEnabled ? "]" : " (disabled)]"))));
             var image = element as Image;
             if (image != null && image.Source is System.Windows.Media.Imaging.BitmapImage)
                 line.Append(" " + ((System.Windows.Media.Imaging.BitmapImage)image.Source).UriSource);
