@@ -234,8 +234,11 @@ namespace PhoneHost
             if (current == this) current = null;
         }
 
+        /// <summary>The app leaves: its page is navigated from, then Closing is raised.</summary>
         private void Close()
         {
+            var page = App.RootVisual is PhoneApplicationFrame ? Frame.Content as PhoneApplicationPage : null;
+            if (page != null) page.NavigatedFrom(new System.Windows.Navigation.NavigationEventArgs(null, new Uri("app://external/"), System.Windows.Navigation.NavigationMode.Back));
             if (PhoneApplicationService.Current != null) PhoneApplicationService.Current.RaiseClosing();
             HostLog.Write("app closed");
             dispatcher.Stop();

@@ -752,7 +752,7 @@ namespace SonicJewels.ViewModels
         public GameViewModel ReadGame(string id)
         {
             var game = MainDataContext.ReadGame(id);
-            return new GameViewModel(game);
+            return game != null ? new GameViewModel(game) : null;
         }
 
         public void WriteGame(GameViewModel game)
