@@ -46,11 +46,13 @@ namespace SonicJewels.Tests
         }
 
         /// <summary>A JPEG of the given size, as the play page saves its screenshots.</summary>
-        internal static byte[] Jpeg(int width, int height)
+        internal static byte[] Jpeg(int width, int height, System.Windows.Media.Color? fill = null)
         {
+            var bitmap = new System.Windows.Media.Imaging.WriteableBitmap(width, height);
+            if (fill.HasValue) System.Windows.Media.Imaging.WriteableBitmapExtensions.Clear(bitmap, fill.Value);
             using (var stream = new MemoryStream())
             {
-                System.Windows.Media.Imaging.Extensions.SaveJpeg(new System.Windows.Media.Imaging.WriteableBitmap(width, height), stream, width, height, 0, 80);
+                System.Windows.Media.Imaging.Extensions.SaveJpeg(bitmap, stream, width, height, 0, 80);
                 return stream.ToArray();
             }
         }

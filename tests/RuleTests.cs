@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using BelteZo.Converters;
+using BelteZo.Extenders;
 using BelteZo.Xna.Tools;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 using Microsoft.Xna.Framework.Input.Touch;
@@ -109,6 +110,28 @@ namespace SonicJewels.Tests
             Func<int, int> expect = c => Math.Max(0, Math.Min(255, (((Math.Min(255, c + 25)) - 128) * ifactor >> 15) + 128));
             Assert.Equal(unchecked((int)0xFF000000) | (expect(0x80) << 16) | (expect(0xC0) << 8) | expect(0x40), contrasted.Pixels[0]);
             Assert.Equal(0x10000000 | (expect(0xF0) << 16) | (expect(0x00) << 8) | expect(0x10), contrasted.Pixels[1]);
+        }
+
+        [Fact]
+        public void LibraryCallsFadeWaitCopyAndFilter()
+        {
+            using (var host = Tests.Phone.Start())
+            {
+                var element = new Grid();
+                var done = new List<string>();
+                host.Invoke(() => element.FadeOut(e => done.Add("out " + e.Opacity)));
+                host.WaitIdle();
+                host.Invoke(() => element.FadeIn(e => done.Add("in " + e.Opacity), 0.5, 100));
+                DateTime started = DateTime.UtcNow;
+                host.Invoke(() => BelteZo.Tools.ExpressTimer.Execute(150, () => done.Add("timer on " + System.Threading.Thread.CurrentThread.Name)));
+                host.WaitIdle();
+                Assert.Equal(new[] { "out 0", "in 1" }, done.Take(2));
+                Assert.Equal("timer on UI thread", done[2]);
+                Assert.True(DateTime.UtcNow - started >= TimeSpan.FromMilliseconds(150));
+            }
+            Assert.Equal(new[] { 3, 1, 2 }, new[] { 3, 1, 2 }.ToObservableCollection());
+            Assert.Equal(unchecked((int)0xFEEFB746), Bitmap(-1).ToSepia().Pixels[0]);
+            Assert.Equal(unchecked((int)0xFEFFFFFF), Bitmap(-1).ToBlackAndWhite().Pixels[0]);
         }
 
         [Fact]

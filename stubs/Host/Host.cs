@@ -176,6 +176,7 @@ namespace PhoneHost
         public T Invoke<T>(Func<T> function)
         {
             if (HasExited) throw new InvalidOperationException("The app has ended.");
+            if (dispatcher.CheckAccess()) return function();
             T result = default(T);
             Exception error = null;
             using (var done = new ManualResetEventSlim())
