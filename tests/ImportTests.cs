@@ -9,12 +9,18 @@ using Xunit;
 namespace SonicJewels.Tests
 {
     /// <summary>Jobs 10 to 12: importing by URL and from the cloud drive, signing in and out.</summary>
-    public class ImportTests
+    public class ImportTests : IDisposable
     {
-        /// <summary>A cloud drive folder: Sub/ with Deep.gg, Alpha.sms, Beta.GG, notes.txt.</summary>
-        private static string Drive()
+        private readonly string root = Path.Combine(Path.GetTempPath(), "drive-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
         {
-            string root = Path.Combine(Path.GetTempPath(), "drive-" + Guid.NewGuid().ToString("N"));
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+        }
+
+        /// <summary>A cloud drive folder: Sub/ with Deep.gg, Alpha.sms, Beta.GG, notes.txt.</summary>
+        private string Drive()
+        {
             Directory.CreateDirectory(Path.Combine(root, "Sub"));
             File.WriteAllBytes(Path.Combine(root, "Sub", "Deep.gg"), new byte[] { 1, 2, 3 });
             File.WriteAllBytes(Path.Combine(root, "Alpha.sms"), new byte[] { 4, 5 });

@@ -129,6 +129,7 @@ namespace SonicJewels.Tests
                 Assert.StartsWith("Ftrack-", Path.GetFileName(saved));
                 Assert.Equal(Phone.Read("Games/" + id + "-0.jpg"), File.ReadAllBytes(saved));
             }
+            Directory.Delete(pictures, true);
         }
 
         [Fact]

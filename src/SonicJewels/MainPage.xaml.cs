@@ -119,25 +119,27 @@ namespace SonicJewels
                     // thread.
                     Dispatcher.BeginInvoke(() =>
                     {
-                        ImportSignInPage = new ImportSignInPage();
-                        ImportSignInPage.Visibility = System.Windows.Visibility.Collapsed;
-                        ImportPage = new ImportPage();
-                        ImportPage.Visibility = System.Windows.Visibility.Collapsed;
-                        SettingsPage = new SettingsPage();
-                        SettingsPage.Visibility = System.Windows.Visibility.Collapsed;
-                        GameListPage = new GameListPage();
-                        GameListPage.Visibility = System.Windows.Visibility.Collapsed;
-                        GamePage = new Pages.GamePage();
-                        GamePage.Visibility = System.Windows.Visibility.Collapsed;
-
-                        NavigationControl.Items.Add(ImportSignInPage);
-                        NavigationControl.Items.Add(ImportPage);
-                        NavigationControl.Items.Add(SettingsPage);
-                        NavigationControl.Items.Add(GameListPage);
-                        NavigationControl.Items.Add(GamePage);
-
+                        // The screens and the games are set once; a later Loaded (back from the play
+                        // page) keeps them.
                         if (!isLoaded)
                         {
+                            ImportSignInPage = new ImportSignInPage();
+                            ImportSignInPage.Visibility = System.Windows.Visibility.Collapsed;
+                            ImportPage = new ImportPage();
+                            ImportPage.Visibility = System.Windows.Visibility.Collapsed;
+                            SettingsPage = new SettingsPage();
+                            SettingsPage.Visibility = System.Windows.Visibility.Collapsed;
+                            GameListPage = new GameListPage();
+                            GameListPage.Visibility = System.Windows.Visibility.Collapsed;
+                            GamePage = new Pages.GamePage();
+                            GamePage.Visibility = System.Windows.Visibility.Collapsed;
+
+                            NavigationControl.Items.Add(ImportSignInPage);
+                            NavigationControl.Items.Add(ImportPage);
+                            NavigationControl.Items.Add(SettingsPage);
+                            NavigationControl.Items.Add(GameListPage);
+                            NavigationControl.Items.Add(GamePage);
+
                             App.MainViewModel.Games = games;
                         }
 

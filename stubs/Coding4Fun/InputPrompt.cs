@@ -11,7 +11,6 @@ namespace Coding4Fun.Phone.Controls
     public class PopUpEventArgs<T, TPopUpResult> : EventArgs
     {
         public T Result { get; set; }
-        public TPopUpResult PopUpResult { get; set; }
         public Exception Error { get; set; }
     }
 
@@ -30,7 +29,7 @@ namespace Coding4Fun.Phone.Controls
             lock (Answers)
                 if (Answers.Count > 0) text = Answers.Dequeue();
             HostLog.Write("prompt: " + Message + " -> " + (text ?? "cancelled"));
-            var args = new PopUpEventArgs<string, PopUpResult> { Result = text, PopUpResult = text == null ? PopUpResult.Cancelled : PopUpResult.Ok };
+            var args = new PopUpEventArgs<string, PopUpResult> { Result = text };
             Dispatcher.Current.Post(() => { if (Completed != null) Completed(this, args); });
         }
     }

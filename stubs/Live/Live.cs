@@ -152,7 +152,6 @@ namespace Microsoft.Live.Controls
 
         public SignInButton() { Content = "Sign in"; }
 
-        public string ClientId { get; set; }
         public string Scopes { get; set; }
 
         public event EventHandler<LiveConnectSessionChangedEventArgs> SessionChanged;

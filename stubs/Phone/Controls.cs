@@ -148,7 +148,6 @@ namespace Microsoft.Phone.Controls
         public NavigationContext NavigationContext { get; internal set; }
 
         public event EventHandler<CancelEventArgs> BackKeyPress;
-        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
@@ -158,10 +157,7 @@ namespace Microsoft.Phone.Controls
             if (BackKeyPress != null) BackKeyPress(this, e);
         }
 
-        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e)
-        {
-            if (OrientationChanged != null) OrientationChanged(this, e);
-        }
+        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e) { }
 
         internal void NavigatedTo(NavigationEventArgs e) { OnNavigatedTo(e); }
         internal void NavigatedFrom(NavigationEventArgs e) { OnNavigatedFrom(e); }
@@ -236,7 +232,6 @@ namespace System.Windows.Navigation
 
         public Uri Uri { get; private set; }
         public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public sealed class NavigationService

@@ -26,8 +26,6 @@ namespace System.IO.IsolatedStorage
         /// <summary>Forgets the values in memory, as a new process would.</summary>
         internal static void Reset() { applicationSettings = null; }
 
-        public bool Contains(string key) { return ContainsKey(key); }
-
         public void Save()
         {
             var root = new XElement("Settings", this.Select(p => new XElement("Setting",

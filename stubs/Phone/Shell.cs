@@ -14,10 +14,7 @@ namespace Microsoft.Phone.Shell
 
     public class ClosingEventArgs : EventArgs { }
 
-    public class ActivatedEventArgs : EventArgs
-    {
-        public bool IsApplicationInstancePreserved { get; internal set; }
-    }
+    public class ActivatedEventArgs : EventArgs { }
 
     public class DeactivatedEventArgs : EventArgs { }
 
@@ -34,7 +31,7 @@ namespace Microsoft.Phone.Shell
 
         internal void RaiseLaunching() { if (Launching != null) Launching(this, new LaunchingEventArgs()); }
         internal void RaiseClosing() { if (Closing != null) Closing(this, new ClosingEventArgs()); }
-        internal void RaiseActivated() { if (Activated != null) Activated(this, new ActivatedEventArgs { IsApplicationInstancePreserved = true }); }
+        internal void RaiseActivated() { if (Activated != null) Activated(this, new ActivatedEventArgs()); }
         internal void RaiseDeactivated() { if (Deactivated != null) Deactivated(this, new DeactivatedEventArgs()); }
     }
 
@@ -95,7 +92,6 @@ namespace Microsoft.Phone.Shell
     {
         public bool IsIndeterminate { get; set; }
         public bool IsVisible { get; set; }
-        public string Text { get; set; }
     }
 
     public static class SystemTray
@@ -124,10 +120,7 @@ namespace Microsoft.Phone.Shell
     public class StandardTileData : ShellTileData
     {
         public Uri BackgroundImage { get; set; }
-        public int? Count { get; set; }
-        public string BackTitle { get; set; }
         public string BackContent { get; set; }
-        public Uri BackBackgroundImage { get; set; }
     }
 
     /// <summary>The Start screen's tiles of the app, its own first.</summary>
@@ -197,8 +190,7 @@ namespace Microsoft.Phone.Tasks
 {
     public class MarketplaceDetailTask
     {
-        public string ContentIdentifier { get; set; }
-        public void Show() { HostLog.Write("task: Marketplace detail page of " + (ContentIdentifier ?? "this app")); }
+        public void Show() { HostLog.Write("task: Marketplace detail page of this app"); }
     }
 
     public class MarketplaceReviewTask
@@ -237,15 +229,8 @@ namespace Microsoft.Phone.Info
     {
         public static object GetValue(string propertyName)
         {
-            object value;
-            return TryGetValue(propertyName, out value) ? value : null;
-        }
-
-        public static bool TryGetValue(string propertyName, out object propertyValue)
-        {
-            propertyValue = propertyName == "ANID" ? Environment.GetEnvironmentVariable("PHONE_ANID") : null;
-            if (string.IsNullOrEmpty(propertyValue as string)) propertyValue = null;
-            return propertyValue != null;
+            string value = propertyName == "ANID" ? Environment.GetEnvironmentVariable("PHONE_ANID") : null;
+            return string.IsNullOrEmpty(value) ? null : value;
         }
     }
 }

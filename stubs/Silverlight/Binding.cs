@@ -19,7 +19,6 @@ namespace System.Windows.Data
     public class Binding
     {
         public Binding() { Mode = BindingMode.OneWay; }
-        public Binding(string path) : this() { Path = new PropertyPath(path); }
         public PropertyPath Path { get; set; }
         public BindingMode Mode { get; set; }
         public IValueConverter Converter { get; set; }

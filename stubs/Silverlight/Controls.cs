@@ -20,10 +20,8 @@ namespace System.Windows.Controls
 
         public bool IsEnabled { get { return Get(true); } set { Set(value); } }
         public Brush Foreground { get { return Get<Brush>(); } set { Set(value); } }
-        public Brush Background { get { return Get<Brush>(); } set { Set(value); } }
         public double FontSize { get { return Get(20.0); } set { Set(value); } }
         public FontFamily FontFamily { get { return Get<FontFamily>(); } set { Set(value); } }
-        public ControlTemplate Template { get; set; }
         protected object DefaultStyleKey { get; set; }
 
         internal override IEnumerable<UIElement> TreeChildren
@@ -34,13 +32,9 @@ namespace System.Windows.Controls
         public bool ApplyTemplate()
         {
             if (TemplateRoot != null) return false;
-            ControlTemplate template = Template;
-            if (template == null && DefaultStyleKey is Type)
-            {
-                Style style = XamlLoader.GenericStyle((Type)DefaultStyleKey);
-                Setter setter = style == null ? null : style.Setters.FirstOrDefault(s => s.Property == "Template");
-                template = setter == null ? null : setter.Value as ControlTemplate;
-            }
+            Style style = DefaultStyleKey is Type ? XamlLoader.GenericStyle((Type)DefaultStyleKey) : null;
+            Setter setter = style == null ? null : style.Setters.FirstOrDefault(s => s.Property == "Template");
+            var template = setter == null ? null : setter.Value as ControlTemplate;
             if (template == null) return false;
             TemplateRoot = template.LoadContent();
             TemplateRoot.Parent = this;

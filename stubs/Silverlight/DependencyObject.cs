@@ -18,8 +18,6 @@ namespace System.Windows
 
         public Dispatcher Dispatcher { get { return Dispatcher.Current; } }
 
-        public bool CheckAccess() { return Dispatcher.CheckAccess(); }
-
         public object GetValue(DependencyProperty dp)
         {
             object value;
@@ -31,7 +29,7 @@ namespace System.Windows
             object old = GetValue(dp);
             SetCore(dp.Name, value);
             if (dp.Changed != null && !Equals(old, value))
-                dp.Changed(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+                dp.Changed(this, new DependencyPropertyChangedEventArgs(old, value));
         }
 
         protected T Get<T>(T fallback = default(T), [CallerMemberName] string name = null)
@@ -83,14 +81,12 @@ namespace System.Windows
 
     public struct DependencyPropertyChangedEventArgs
     {
-        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue) : this()
+        internal DependencyPropertyChangedEventArgs(object oldValue, object newValue) : this()
         {
-            Property = property;
             OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public DependencyProperty Property { get; private set; }
         public object OldValue { get; private set; }
         public object NewValue { get; private set; }
     }

@@ -38,8 +38,6 @@ namespace System.Windows.Threading
 
         public void BeginInvoke(Action a) { Post(a); }
 
-        public void BeginInvoke(Delegate d, params object[] args) { Post(() => d.DynamicInvoke(args)); }
-
         internal void Post(Action action)
         {
             lock (gate)
@@ -173,8 +171,6 @@ namespace System.Windows.Threading
         private Dispatcher.Timer timer;
 
         public TimeSpan Interval { get; set; }
-
-        public bool IsEnabled { get { return timer != null; } }
 
         public event EventHandler Tick;
 

@@ -58,8 +58,6 @@ namespace System.Windows.Media.Imaging
         }
 
         public int[] Pixels { get { return Data; } }
-
-        public void Invalidate() { }
     }
 
     public static class Extensions

@@ -54,8 +54,6 @@ namespace System.Windows.Media
     public class CompositeTransform : Transform
     {
         public double Rotation { get; set; }
-        public double TranslateX { get; set; }
-        public double TranslateY { get; set; }
     }
 }
 

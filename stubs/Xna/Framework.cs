@@ -60,18 +60,12 @@ namespace Microsoft.Xna.Framework
         }
     }
 
-    public class GameTimerEventArgs : EventArgs
-    {
-        public TimeSpan ElapsedTime { get; internal set; }
-        public TimeSpan TotalTime { get; internal set; }
-    }
+    public class GameTimerEventArgs : EventArgs { }
 
     /// <summary>Raises FrameAction, Update and Draw every UpdateInterval on the UI thread while started.</summary>
     public sealed class GameTimer
     {
         private Dispatcher.Timer timer;
-        private DateTime started;
-        private DateTime last;
 
         public GameTimer() { UpdateInterval = TimeSpan.FromTicks(333333); }
 
@@ -84,7 +78,6 @@ namespace Microsoft.Xna.Framework
         public void Start()
         {
             Stop();
-            started = last = DateTime.UtcNow;
             timer = Dispatcher.Current.AddTimer(UpdateInterval, Tick, true);
         }
 
@@ -96,9 +89,7 @@ namespace Microsoft.Xna.Framework
 
         private void Tick()
         {
-            DateTime now = DateTime.UtcNow;
-            var args = new GameTimerEventArgs { ElapsedTime = now - last, TotalTime = now - started };
-            last = now;
+            var args = new GameTimerEventArgs();
             if (FrameAction != null) FrameAction(this, args);
             if (Update != null && timer != null) Update(this, args);
             if (Draw != null && timer != null) Draw(this, args);
@@ -134,9 +125,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class GraphicsDevice
     {
-        public bool IsShared { get; private set; }
-
-        public void SetSharingMode(bool enabled) { IsShared = enabled; }
+        public void SetSharingMode(bool enabled) { }
 
         public void Clear(Color color) { }
     }
@@ -250,7 +239,7 @@ namespace Microsoft.Xna.Framework.Input.Touch
         public Vector2 Position { get; private set; }
     }
 
-    public struct TouchCollection : IEnumerable<TouchLocation>
+    public struct TouchCollection
     {
         private readonly TouchLocation[] touches;
 
@@ -259,10 +248,6 @@ namespace Microsoft.Xna.Framework.Input.Touch
         public int Count { get { return touches.Length; } }
 
         public TouchLocation this[int index] { get { return touches[index]; } }
-
-        public IEnumerator<TouchLocation> GetEnumerator() { return ((IEnumerable<TouchLocation>)touches).GetEnumerator(); }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>The touches the host was given: each call reports one pending change per finger, else Moved while held.</summary>
