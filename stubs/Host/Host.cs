@@ -199,13 +199,14 @@ namespace PhoneHost
         public void WaitIdle(int timeoutMilliseconds = 30000)
         {
             DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
-            int quiet = 0;
+            int quiet = 0, uiQuiet = 0;
             while (quiet < 5)
             {
                 if (HasExited) return;
                 if (DateTime.UtcNow > end) throw new TimeoutException("The phone's UI thread didn't become idle.");
-                bool idle = dispatcher.IsIdle && ThreadPool.PendingWorkItemCount == 0 && BusyPoolThreads() <= baselineBusyThreads;
-                quiet = idle ? quiet + 1 : 0;
+                uiQuiet = dispatcher.IsIdle && ThreadPool.PendingWorkItemCount == 0 ? uiQuiet + 1 : 0;
+                // Work of the app on pool threads counts too, for at most two seconds of a quiet UI thread.
+                quiet = uiQuiet > 0 && (BusyPoolThreads() <= baselineBusyThreads || uiQuiet > 200) ? quiet + 1 : 0;
                 Thread.Sleep(10);
             }
             string dump = Dump();
