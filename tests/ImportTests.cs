@@ -91,10 +91,10 @@ namespace SonicJewels.Tests
                         return false;
                     }
                 };
-                Assert.True(allowed("http://127.0.0.1:9/Game.SMS?dl=1"));
-                Assert.True(allowed("http://127.0.0.1:9/Game.gg"));
-                Assert.False(allowed("http://127.0.0.1:9/Game.zip?dl=1"));
-                Assert.False(allowed("http://127.0.0.1:9/Game"));
+                Assert.True(allowed("file:///nowhere/Game.SMS?dl=1"));
+                Assert.True(allowed("file:///nowhere/Game.gg"));
+                Assert.False(allowed("file:///nowhere/Game.zip?dl=1"));
+                Assert.False(allowed("file:///nowhere/Game"));
                 host.WaitIdle();
             }
         }

@@ -60,7 +60,11 @@ namespace SonicJewels.Tests
         internal static Game Row(string id) { return MainDataContext.ReadGame(id); }
 
         /// <summary>The screen of MainPage's navigation that is shown.</summary>
-        internal static bool Shows(this Host host, string screen) { return host.Dump().Contains("      " + screen + "\n") || host.Dump().Contains("      " + screen + " #"); }
+        internal static bool Shows(this Host host, string screen)
+        {
+            string dump = host.Dump();
+            return dump.Contains("      " + screen + "\n") || dump.Contains("      " + screen + " #");
+        }
     }
 }
 

@@ -121,10 +121,6 @@ namespace SonicJewels.CogWheel
         public void SetKeyState(CogWheelKeys key, bool pressed)
         {
             int index = (int)key;
-            if (index < 0 || index >= held.Length)
-            {
-                throw new ArgumentOutOfRangeException("key");
-            }
             if (key == CogWheelKeys.Start && pressed && !held[index])
             {
                 paused = !paused;
@@ -135,11 +131,6 @@ namespace SonicJewels.CogWheel
         /// <summary>Runs one frame; returns null when skipping, else 256x192 pixels packed as 0xAABBGGRR.</summary>
         public int[] DrawFrame(bool skip)
         {
-            if (!started)
-            {
-                throw new InvalidOperationException("The console has not been started");
-            }
-
             frames++;
             if (!paused)
             {
@@ -215,10 +206,6 @@ namespace SonicJewels.CogWheel
         /// <summary>Returns "CRC32-LENGTH" (CRC as 8 upper-case hex digits) of the rest of the stream, or null if it is empty.</summary>
         public static string GetUniqueIdFromStream(Stream stream)
         {
-            if (stream == null)
-            {
-                throw new ArgumentNullException("stream");
-            }
             byte[] data;
             using (MemoryStream memory = new MemoryStream())
             {

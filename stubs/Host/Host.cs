@@ -128,19 +128,11 @@ namespace PhoneHost
         private static ResourceDictionary Theme()
         {
             var theme = new ResourceDictionary();
-            theme["PhoneForegroundColor"] = Colors.White;
-            theme["PhoneBackgroundColor"] = Colors.Black;
-            theme["PhoneAccentColor"] = Color.FromArgb(255, 27, 161, 226);
             theme["PhoneForegroundBrush"] = new SolidColorBrush(Colors.White);
             theme["PhoneBackgroundBrush"] = new SolidColorBrush(Colors.Black);
-            theme["PhoneAccentBrush"] = new SolidColorBrush(Color.FromArgb(255, 27, 161, 226));
-            theme["PhoneSubtleBrush"] = new SolidColorBrush(Colors.Gray);
             theme["PhoneFontFamilyNormal"] = new FontFamily("Segoe WP");
-            theme["PhoneFontFamilySemiBold"] = new FontFamily("Segoe WP Semibold");
             theme["PhoneFontSizeNormal"] = 20.0;
-            theme["PhoneFontSizeMedium"] = 22.667;
-            theme["PhoneFontSizeLarge"] = 32.0;
-            foreach (string style in new[] { "PhoneTextNormalStyle", "PhoneTextLargeStyle", "PhoneTextSubtleStyle", "PhoneTextTitle1Style", "PhoneTextTitle2Style" })
+            foreach (string style in new[] { "PhoneTextNormalStyle", "PhoneTextLargeStyle" })
                 theme[style] = new Style { TargetType = typeof(TextBlock) };
             return theme;
         }

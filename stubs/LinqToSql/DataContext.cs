@@ -1,290 +1,204 @@
-// Stand-in for System.Data.Linq (LINQ to SQL on the phone): rows kept in an XML file in the isolated store.
-
+// Stand-in for System.Data.Linq (LINQ to SQL on the phone): the rows of each [Table] class kept in an
+// XML file of the isolated store, queried with LINQ to Objects over the rows a context loaded.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Data.Linq.Mapping;
+using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace System.Data.Linq
 {
-    /// <summary>A unit of work over one database file: loads tables, tracks their entities and writes changes back.</summary>
+    public class DuplicateKeyException : InvalidOperationException
+    {
+        public DuplicateKeyException(object duplicate) : base("Cannot add an entity with a key that is already in use.") { Object = duplicate; }
+
+        public object Object { get; private set; }
+    }
+
+    internal interface ITable
+    {
+        /// <summary>Writes this context's changes into the database document.</summary>
+        void Apply(XElement database);
+
+        /// <summary>After the document is saved: the changes become the loaded rows.</summary>
+        void Accept();
+    }
+
     public class DataContext : IDisposable
     {
-        /// <summary>Guards every read and write of any database file, across all contexts and threads.</summary>
+        /// <summary>Guards every read and write of the file, from the UI thread and the pool's.</summary>
         private static readonly object FileLock = new object();
-
         private readonly string path;
-        private readonly Dictionary<Type, object> tables = new Dictionary<Type, object>();
-        private readonly List<TableData> tableData = new List<TableData>();
-        private bool disposed;
+        private readonly Dictionary<Type, ITable> tables = new Dictionary<Type, ITable>();
 
-        /// <summary>Opens a context on "Data Source='isostore:/folder/file.sdf'" or on "isostore:/folder/file.sdf".</summary>
+        /// <summary>"Data Source='Isostore:/Datas/database.sdf'" names the store file Datas/database.sdf.</summary>
         public DataContext(string fileOrConnection)
         {
-            path = ParseStorePath(fileOrConnection);
+            path = Regex.Match(fileOrConnection, @"isostore:/?([^';]+)", RegexOptions.IgnoreCase).Groups[1].Value;
         }
 
-        /// <summary>Gets the table of TEntity; every call on one context returns the same instance.</summary>
         public Table<TEntity> GetTable<TEntity>() where TEntity : class
         {
-            CheckNotDisposed();
-            object table;
-            if (tables.TryGetValue(typeof(TEntity), out table))
-                return (Table<TEntity>)table;
-
-            TableData data = new TableData(EntityMeta.Get(typeof(TEntity)));
-            lock (FileLock)
-            {
-                // A missing file reads as an empty database; SubmitChanges then throws.
-                XDocument document = ReadDocument(false);
-                XElement element = document == null ? null : FindTable(document, data.Meta.TableName, false);
-                if (element != null)
-                {
-                    foreach (XElement row in element.Elements("Row"))
-                    {
-                        string[] values = data.Meta.ReadRow(row);
-                        object entity = data.Meta.CreateEntity(values);
-                        data.Rows.Add(entity);
-                        data.Snapshots[entity] = data.Meta.GetValues(entity);
-                    }
-                }
-            }
-
-            Table<TEntity> result = new Table<TEntity>(this, data);
-            tables.Add(typeof(TEntity), result);
-            tableData.Add(data);
-            return result;
+            ITable table;
+            if (!tables.TryGetValue(typeof(TEntity), out table))
+                lock (FileLock)
+                    tables[typeof(TEntity)] = table = new Table<TEntity>(Read());
+            return (Table<TEntity>)table;
         }
 
-        /// <summary>Whether the database file exists.</summary>
         public bool DatabaseExists()
         {
-            CheckNotDisposed();
             lock (FileLock)
-            {
-                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                     return store.FileExists(path);
-            }
         }
 
-        /// <summary>Writes an empty database file, creating its folder; throws InvalidOperationException if it exists.</summary>
         public void CreateDatabase()
         {
-            CheckNotDisposed();
             lock (FileLock)
             {
-                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-                {
-                    if (store.FileExists(path))
-                        throw new InvalidOperationException("Database '" + path + "' already exists.");
-                    int slash = path.LastIndexOf('/');
-                    if (slash > 0)
-                        store.CreateDirectory(path.Substring(0, slash));
-                }
-                WriteDocument(new XDocument(new XElement("Database")));
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                    store.CreateDirectory(Path.GetDirectoryName(path));
+                Write(new XElement("Database"));
             }
         }
 
-        /// <summary>Writes changed, deleted and inserted entities to the file in one go; on error nothing is written.</summary>
+        /// <summary>Writes the changed, deleted and inserted rows; on an error nothing is written.</summary>
         public void SubmitChanges()
         {
-            CheckNotDisposed();
             lock (FileLock)
             {
-                XDocument document = ReadDocument(true);
-                foreach (TableData data in tableData)
-                    ApplyChanges(document, data);
-                WriteDocument(document);
-
-                foreach (TableData data in tableData)
-                {
-                    foreach (object entity in data.Deletes)
-                    {
-                        RemoveReference(data.Rows, entity);
-                        data.Snapshots.Remove(entity);
-                    }
-                    foreach (object entity in data.Inserts)
-                        data.Rows.Add(entity);
-                    foreach (object entity in data.Rows)
-                        data.Snapshots[entity] = data.Meta.GetValues(entity);
-                    data.Inserts.Clear();
-                    data.Deletes.Clear();
-                }
+                XElement database = Read();
+                if (database == null) throw new InvalidOperationException("The database " + path + " doesn't exist.");
+                foreach (ITable table in tables.Values) table.Apply(database);
+                Write(database);
+                foreach (ITable table in tables.Values) table.Accept();
             }
         }
 
-        /// <summary>Drops pending changes; the context cannot be used afterwards.</summary>
-        public void Dispose()
-        {
-            disposed = true;
-            tables.Clear();
-            tableData.Clear();
-        }
+        public void Dispose() { }
 
-        internal void CheckNotDisposed()
+        private XElement Read()
         {
-            if (disposed)
-                throw new ObjectDisposedException(GetType().Name);
-        }
-
-        internal static int IndexOfReference(List<object> list, object entity)
-        {
-            for (int i = 0; i < list.Count; i++)
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                if (ReferenceEquals(list[i], entity))
-                    return i;
+                if (!store.FileExists(path)) return null;
+                using (var stream = store.OpenFile(path, FileMode.Open, FileAccess.Read))
+                    return XElement.Load(stream);
             }
-            return -1;
         }
 
-        internal static bool RemoveReference(List<object> list, object entity)
+        private void Write(XElement database)
         {
-            int index = IndexOfReference(list, entity);
-            if (index >= 0)
-                list.RemoveAt(index);
-            return index >= 0;
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var stream = store.OpenFile(path, FileMode.Create, FileAccess.Write))
+                database.Save(stream);
         }
+    }
 
-        /// <summary>Applies one table's updates, deletes and inserts to the document, checking keys and nulls.</summary>
-        private static void ApplyChanges(XDocument document, TableData data)
+    public sealed class Table<TEntity> : IQueryable<TEntity>, ITable where TEntity : class
+    {
+        private static readonly PropertyInfo[] Columns = typeof(TEntity).GetProperties().Where(p => p.IsDefined(typeof(ColumnAttribute))).ToArray();
+        private static readonly PropertyInfo Key = Columns.Single(p => p.GetCustomAttribute<ColumnAttribute>().IsPrimaryKey);
+        private static readonly string Name = typeof(TEntity).GetCustomAttribute<TableAttribute>().Name;
+
+        private readonly List<TEntity> rows = new List<TEntity>();
+        private readonly Dictionary<TEntity, XElement> loaded = new Dictionary<TEntity, XElement>(ReferenceEqualityComparer.Instance);
+        private readonly List<TEntity> inserts = new List<TEntity>();
+        private readonly List<TEntity> deletes = new List<TEntity>();
+        private readonly IQueryable<TEntity> query;
+
+        internal Table(XElement database)
         {
-            EntityMeta meta = data.Meta;
-            bool hasKey = meta.KeyIndexes.Length > 0;
-            XElement table = FindTable(document, meta.TableName, true);
-            Dictionary<string, XElement> rowsByKey = new Dictionary<string, XElement>();
-            if (hasKey)
-            {
+            XElement table = database == null ? null : TableOf(database);
+            if (table != null)
                 foreach (XElement row in table.Elements("Row"))
-                    rowsByKey[meta.GetKey(row)] = row;
-            }
-
-            // Updates: loaded entities whose values differ from their snapshot replace their row.
-            foreach (object entity in data.Rows)
-            {
-                if (IndexOfReference(data.Deletes, entity) >= 0)
-                    continue;
-                string[] snapshot = data.Snapshots[entity];
-                string[] values = meta.GetValues(entity);
-                if (values.SequenceEqual(snapshot))
-                    continue;
-                if (!hasKey)
-                    throw new InvalidOperationException("Table '" + meta.TableName + "' has no primary key, so its rows cannot be updated.");
-                meta.CheckNulls(values);
-                string key = meta.GetKey(snapshot);
-                if (meta.GetKey(values) != key)
-                    throw new InvalidOperationException("The primary key of a loaded entity cannot be changed.");
-                XElement old;
-                // A row deleted meanwhile by another context stays deleted.
-                if (rowsByKey.TryGetValue(key, out old))
                 {
-                    XElement replacement = meta.WriteRow(values);
-                    old.ReplaceWith(replacement);
-                    rowsByKey[key] = replacement;
+                    var entity = (TEntity)Activator.CreateInstance(typeof(TEntity));
+                    foreach (PropertyInfo column in Columns)
+                    {
+                        XElement value = row.Element(column.Name);
+                        Type type = Nullable.GetUnderlyingType(column.PropertyType) ?? column.PropertyType;
+                        if (value != null)
+                            column.SetValue(entity, type == typeof(DateTime) ? DateTime.Parse(value.Value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind)
+                                : Convert.ChangeType(value.Value, type, CultureInfo.InvariantCulture));
+                    }
+                    rows.Add(entity);
+                    loaded[entity] = row;
                 }
-            }
-
-            // Deletes, by primary key (the loaded key for tracked entities).
-            foreach (object entity in data.Deletes)
-            {
-                if (!hasKey)
-                    throw new InvalidOperationException("Table '" + meta.TableName + "' has no primary key, so its rows cannot be deleted.");
-                string[] snapshot;
-                string key = meta.GetKey(data.Snapshots.TryGetValue(entity, out snapshot) ? snapshot : meta.GetValues(entity));
-                XElement row;
-                if (rowsByKey.TryGetValue(key, out row))
-                {
-                    row.Remove();
-                    rowsByKey.Remove(key);
-                }
-            }
-
-            // Inserts: a key already in the file (after the deletes) or used twice is a duplicate.
-            foreach (object entity in data.Inserts)
-            {
-                string[] values = meta.GetValues(entity);
-                meta.CheckNulls(values);
-                if (hasKey)
-                {
-                    string key = meta.GetKey(values);
-                    if (rowsByKey.ContainsKey(key))
-                        throw new DuplicateKeyException(entity);
-                    XElement row = meta.WriteRow(values);
-                    table.Add(row);
-                    rowsByKey.Add(key, row);
-                }
-                else
-                {
-                    table.Add(meta.WriteRow(values));
-                }
-            }
+            query = rows.AsQueryable();
         }
 
-        private static XElement FindTable(XDocument document, string name, bool create)
+        public void InsertOnSubmit(TEntity entity) { inserts.Add(entity); }
+
+        public void DeleteOnSubmit(TEntity entity) { deletes.Add(entity); }
+
+        private XElement TableOf(XElement database)
         {
-            foreach (XElement table in document.Root.Elements("Table"))
-            {
-                if ((string)table.Attribute("Name") == name)
-                    return table;
-            }
-            if (!create)
-                return null;
-            XElement added = new XElement("Table", new XAttribute("Name", name));
-            document.Root.Add(added);
-            return added;
+            return database.Elements("Table").FirstOrDefault(t => (string)t.Attribute("Name") == Name);
         }
 
-        /// <summary>Reads the database file; when it is missing, throws or returns null. Call under FileLock.</summary>
-        private XDocument ReadDocument(bool mustExist)
+        /// <summary>The row of an entity; a null column that can't be null is refused.</summary>
+        private static XElement RowOf(TEntity entity)
         {
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            var row = new XElement("Row");
+            foreach (PropertyInfo column in Columns)
             {
-                if (!store.FileExists(path))
-                {
-                    if (mustExist)
-                        throw new InvalidOperationException("Database '" + path + "' does not exist.");
-                    return null;
-                }
-                using (IsolatedStorageFileStream stream = store.OpenFile(path, FileMode.Open, FileAccess.Read))
-                    return XDocument.Load(stream);
+                object value = column.GetValue(entity);
+                if (value == null && (column == Key || !column.GetCustomAttribute<ColumnAttribute>().CanBeNull))
+                    throw new InvalidOperationException("The column " + column.Name + " can't be null.");
+                if (value != null)
+                    row.Add(new XElement(column.Name, value is DateTime ? ((DateTime)value).ToString("o", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture)));
+            }
+            return row;
+        }
+
+        void ITable.Apply(XElement database)
+        {
+            XElement table = TableOf(database);
+            if (table == null) database.Add(table = new XElement("Table", new XAttribute("Name", Name)));
+            Func<object, XElement> stored = key => table.Elements("Row").FirstOrDefault(r => (string)r.Element(Key.Name) == Convert.ToString(key, CultureInfo.InvariantCulture));
+            foreach (TEntity entity in rows.Except(deletes))
+            {
+                XElement row = RowOf(entity);
+                if (!XNode.DeepEquals(row, loaded[entity]) && stored(Key.GetValue(entity)) != null)
+                    stored(Key.GetValue(entity)).ReplaceWith(row);
+            }
+            foreach (TEntity entity in deletes)
+                if (stored(Key.GetValue(entity)) != null)
+                    stored(Key.GetValue(entity)).Remove();
+            foreach (TEntity entity in inserts)
+            {
+                if (stored(Key.GetValue(entity)) != null) throw new DuplicateKeyException(entity);
+                table.Add(RowOf(entity));
             }
         }
 
-        /// <summary>Writes the database file, replacing it. Call under FileLock.</summary>
-        private void WriteDocument(XDocument document)
+        void ITable.Accept()
         {
-            // Serialized first, so a failure cannot leave a half-written file.
-            MemoryStream buffer = new MemoryStream();
-            document.Save(buffer);
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (IsolatedStorageFileStream stream = store.OpenFile(path, FileMode.Create, FileAccess.Write))
-                buffer.WriteTo(stream);
+            rows.RemoveAll(deletes.Contains);
+            rows.AddRange(inserts);
+            loaded.Clear();
+            foreach (TEntity entity in rows) loaded[entity] = RowOf(entity);
+            inserts.Clear();
+            deletes.Clear();
         }
 
-        /// <summary>Turns "Data Source='isostore:/Datas/db.sdf'" (or a bare "isostore:/Datas/db.sdf") into "Datas/db.sdf".</summary>
-        private static string ParseStorePath(string fileOrConnection)
-        {
-            if (fileOrConnection == null)
-                throw new ArgumentNullException("fileOrConnection");
-            string file = fileOrConnection.Trim();
-            foreach (string part in fileOrConnection.Split(';'))
-            {
-                int equals = part.IndexOf('=');
-                if (equals > 0 && string.Equals(part.Substring(0, equals).Trim(), "Data Source", StringComparison.OrdinalIgnoreCase))
-                {
-                    file = part.Substring(equals + 1).Trim();
-                    break;
-                }
-            }
-            file = file.Trim('\'', '"').Trim();
-            const string Prefix = "isostore:";
-            if (file.StartsWith(Prefix, StringComparison.OrdinalIgnoreCase))
-                file = file.Substring(Prefix.Length);
-            file = file.Replace('\\', '/').TrimStart('/');
-            if (file.Length == 0)
-                throw new ArgumentException("No database file in '" + fileOrConnection + "'.", "fileOrConnection");
-            return file;
-        }
+        public IEnumerator<TEntity> GetEnumerator() { return rows.ToList().GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public Type ElementType { get { return typeof(TEntity); } }
+
+        public Expression Expression { get { return query.Expression; } }
+
+        public IQueryProvider Provider { get { return query.Provider; } }
     }
 }

@@ -191,11 +191,6 @@ namespace System.Windows.Markup
                 property.SetValue(target, ConvertValue(FindResource(Extension(text)[0], context), property.PropertyType), null);
                 return;
             }
-            if (text == "{x:Null}")
-            {
-                property.SetValue(target, null, null);
-                return;
-            }
             object value;
             try
             {
@@ -315,18 +310,8 @@ namespace System.Windows.Markup
                 if (type.IsEnum) return Enum.Parse(type, text, true);
                 if (type == typeof(Uri)) return new Uri(text, UriKind.RelativeOrAbsolute);
                 if (type == typeof(ImageSource)) return new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
-                if (type == typeof(Color)) return ParseColor(text);
-                if (type == typeof(Brush)) return new SolidColorBrush(ParseColor(text));
-                if (type == typeof(FontFamily)) return new FontFamily(text);
-                if (type == typeof(TimeSpan)) return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
                 if (type == typeof(Duration)) return new Duration(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
                 if (type == typeof(PropertyPath)) return new PropertyPath(text);
-                if (type == typeof(double) && text == "Auto") return double.NaN;
-                if (type == typeof(Point))
-                {
-                    string[] xy = text.Split(',');
-                    return new Point(double.Parse(xy[0], CultureInfo.InvariantCulture), double.Parse(xy[1], CultureInfo.InvariantCulture));
-                }
             }
             if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
             {
@@ -339,19 +324,6 @@ namespace System.Windows.Markup
                 }
             }
             throw new NotSupportedException("Can't convert " + value + " to " + type.Name);
-        }
-
-        private static Color ParseColor(string text)
-        {
-            if (text.StartsWith("#"))
-            {
-                uint argb = uint.Parse(text.Substring(1), NumberStyles.HexNumber);
-                if (text.Length == 7) argb |= 0xFF000000;
-                return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
-            }
-            PropertyInfo named = typeof(Colors).GetProperty(text);
-            if (named == null) throw new NotSupportedException("Unknown colour " + text);
-            return (Color)named.GetValue(null, null);
         }
     }
 }
