@@ -95,7 +95,9 @@ namespace SonicJewels.Tests
                 Assert.True(allowed("file:///nowhere/Game.gg"));
                 Assert.False(allowed("file:///nowhere/Game.zip?dl=1"));
                 Assert.False(allowed("file:///nowhere/Game"));
+                Assert.True(allowed(new Uri(Path.Combine(Drive(), "Alpha.sms")).AbsoluteUri + "?dl=1"));
                 host.WaitIdle();
+                Assert.Equal(".sms", MainDataContext.LoadGames().Single(g => g.Name == "Alpha").Extension);
             }
         }
 

@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using BelteZo.Controls;
 using SonicJewels.Models;
 using Xunit;
 
@@ -34,6 +37,23 @@ namespace SonicJewels.Tests
                 Assert.Equal(new[] { id + ".gg" }, Phone.Files("Games/*"));
                 Assert.Equal(id, MainDataContext.LoadGames().Single().Id);
                 Assert.DoesNotContain("A=TESTUSER", host.Dump());
+            }
+        }
+
+        [Fact]
+        public void TheFirstScreenNavigatedToIsShownAsTheRootThatGoBackKeeps()
+        {
+            using (var host = Phone.Start())
+            {
+                host.Invoke(() =>
+                {
+                    var navigation = new NavigationManagerControl();
+                    var root = new Grid { Visibility = Visibility.Collapsed };
+                    navigation.Navigate(root, null, false);
+                    Assert.Equal(Visibility.Visible, root.Visibility);
+                    navigation.GoBack(null, false);
+                    Assert.Same(root, navigation.FirstControl);
+                });
             }
         }
 

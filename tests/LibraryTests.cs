@@ -126,6 +126,7 @@ namespace SonicJewels.Tests
                 host.Tap("slot 1");
                 Assert.Contains("RadioButton #RadioButtonSlot1 (x)", host.Dump());
                 host.WaitFor(() => Phone.Row(id).Slot == 1);
+                Assert.Equal(1, host.Invoke(() => { var game = App.MainViewModel.ReadGame(id); game.IsSlot0 = false; return game.Slot; }));
 
                 Assert.DoesNotContain("paste to 2", host.Dump());
                 host.Tap("copy");
@@ -170,6 +171,7 @@ namespace SonicJewels.Tests
                 Assert.Contains("#TextBoxCheatCode0 [3A7-F1E]\n", screen);
                 Assert.Contains("#TextBoxCheatCode1 [00A-A7F-195]\n", screen);
                 Assert.Contains("#TextBoxCheatCode2 [3A7-F1] (red)\n", screen);
+                Assert.Equal(7, ((System.Windows.Controls.TextBox)host.Find("TextBoxCheatCode0")).SelectionStart);
                 Assert.False(Phone.Row(id).IsCheatActivated);
                 host.Tap("apply codes");
                 Game row = Phone.Row(id);

@@ -180,7 +180,7 @@ namespace SonicJewels
             string filenameToGame = game.IsoStoreFullFilenameToGame;
             string filenameToState = game.IsoStoreFullFilenameToState;
             // Sharing mode hands the graphics device to XNA drawing for this page. It is turned
-            // off again in OnNavigatedFrom.
+            // off again in OnNavigatedFrom, or below when the emulator can't start.
             SharedGraphicsDeviceManager.Current.GraphicsDevice.SetSharingMode(true);
             spriteBatch = new SpriteBatch(SharedGraphicsDeviceManager.Current.GraphicsDevice);
 
@@ -229,6 +229,7 @@ namespace SonicJewels
                 // SelectedGame is cleared on a start failure so OnNavigatedFrom does not save play
                 // time or a screenshot for a game that never ran.
                 SelectedGame = null;
+                SharedGraphicsDeviceManager.Current.GraphicsDevice.SetSharingMode(false);
                 MessageBox.Show(ex.Message);
                 try { NavigationService.GoBack(); } catch { }
                 return;
@@ -477,18 +478,20 @@ namespace SonicJewels
             if (SelectedGame == null)
                 return;
 
-            // Exceptions from saving or from releasing the device are swallowed so navigation away
-            // always completes.
+            // A failed save is reported, and the device is released whatever happens, so
+            // navigation away always completes.
             try
             {
                 isExiting = true;
                 SaveData();
-
-                SharedGraphicsDeviceManager.Current.GraphicsDevice.SetSharingMode(false);
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                SharedGraphicsDeviceManager.Current.GraphicsDevice.SetSharingMode(false);
             }
 
 
@@ -518,11 +521,16 @@ namespace SonicJewels
             CogWheel.Stop();
 
             //on récupère la capture d'écran et on la met dans un fichier
-            using (Stream screenshotFileStream = IsolatedStorageHelper.OpenFile(SelectedGame.IsoStoreFullFilenameToScreenshot, FileMode.OpenOrCreate))
+            // Left before two frames were drawn, there is no back texture yet, and the slot keeps
+            // its previous screenshot.
+            if (textureScreenBack != null)
             {
-                // After the swap in OnDraw, the back texture holds the frame before the last one
-                // shown. It is saved at the console's native 256x192.
-                textureScreenBack.SaveAsJpeg(screenshotFileStream, 256, 192);//Target Devicce Resolution
+                using (Stream screenshotFileStream = IsolatedStorageHelper.OpenFile(SelectedGame.IsoStoreFullFilenameToScreenshot, FileMode.Create))
+                {
+                    // After the swap in OnDraw, the back texture holds the frame before the last
+                    // one shown. It is saved at the console's native 256x192.
+                    textureScreenBack.SaveAsJpeg(screenshotFileStream, 256, 192);//Target Devicce Resolution
+                }
             }
 
             App.MainViewModel.UpdateTile(game);
@@ -568,7 +576,7 @@ namespace SonicJewels
             // G=32, B=48.
             Color bgColor = new Color((byte)((rgb >> 16) & 0xFF), (byte)((rgb >> 8) & 0xFF), (byte)(rgb & 0xFF));
 
-            if (textureScreenBack == null || (textureScreenBack.Width != CogWheel.ScreenWidth && textureScreenFront.Height != CogWheel.ScreenHeight))
+            if (textureScreenBack == null || (textureScreenBack.Width != CogWheel.ScreenWidth || textureScreenBack.Height != CogWheel.ScreenHeight))
             {
                 // The texture is created only once the emulator reports valid dimensions; until
                 // then nothing is uploaded or drawn.

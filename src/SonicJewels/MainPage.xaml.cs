@@ -190,7 +190,7 @@ namespace SonicJewels
         public static void GoBack(Action completed = null,
             TimeSpan? duration = null)
         {
-            Current.NavigationControl.GoBack(completed, true);
+            Current.NavigationControl.GoBack(completed, true, duration);
         }
 
         public static void GoBackRoot(Action completed = null,

@@ -181,6 +181,7 @@ namespace System.Windows.Controls
         public string Text { get { return Get(""); } set { Set(value ?? ""); } }
         public int MaxLength { get; set; }
         public bool IsReadOnly { get; set; }
+        public int SelectionStart { get; set; }
 
         public event TextChangedEventHandler TextChanged;
 

@@ -154,7 +154,18 @@ namespace BelteZo.Controls
 
             if (this.FirstControl == null)
             {
+                // On an empty stack the new screen becomes the root: there is no screen to leave,
+                // so it is only shown.
                 this.FirstControl = newControl;
+                newControl.Visibility = Visibility.Visible;
+
+                if (navigationCompleted != null)
+                {
+                    navigationCompleted();
+                }
+
+                this.IsNavigating = false;
+                return;
             }
 
             FrameworkElement oldControl = this.StackControls.Peek();
@@ -292,9 +303,11 @@ namespace BelteZo.Controls
             }
         }
 
-        public void GoBack(Action navigationCompleted, bool isAnimated)
+        public void GoBack(Action navigationCompleted, bool isAnimated, TimeSpan? storyboardDuration = null)
         {
-            if (this.IsNavigating || this.FirstControl == null)
+            // The root screen is never popped: with it alone on the stack there is nowhere to go
+            // back to.
+            if (this.IsNavigating || this.FirstControl == null || this.StackControls.Count < 2)
             {
                 return;
             }
@@ -367,7 +380,9 @@ namespace BelteZo.Controls
 
                 this.SetStoryboardTarget(StoryboardExit, oldControl, newControl);
                 this.StoryboardExit.Completed += postEventArgs;
-                this.StoryboardExit.BeginTime = TimeSpan.FromMilliseconds(300);
+                // A start delay, as in Navigate: 300 ms by default, or the storyboardDuration
+                // argument.
+                this.StoryboardExit.BeginTime = storyboardDuration ?? TimeSpan.FromMilliseconds(300);
                 this.StoryboardExit.Begin();
             }
             else

@@ -175,11 +175,11 @@ namespace SonicJewels.Pages
             if (e.AddedItems.Count > 0)
             {
                 SkyDriveElementViewModel element = e.AddedItems[0] as SkyDriveElementViewModel;
+                ListBox lbx = sender as ListBox;
+                lbx.SelectedItem = null;
                 if (element.Game != null)
                 {
                     App.MainViewModel.SelectedGame = element.Game;
-                    ListBox lbx = sender as ListBox;
-                    lbx.SelectedItem = null;
                     // A listed element can still point to a game that was deleted from the
                     // library.
                     if (App.MainViewModel.FindGameViewModelById(element.Game.Id) != null)

@@ -90,8 +90,9 @@ namespace SonicJewels.Pages
                 MainPage.Current.CreateGamesFromResource();
                 MessageBox.Show("Game reinstalled !", "Sonic's Jewels", MessageBoxButton.OK);                
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Sonic's Jewels", MessageBoxButton.OK);
             }
         }
 

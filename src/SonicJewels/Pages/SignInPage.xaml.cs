@@ -55,7 +55,7 @@ namespace SonicJewels.Pages
             }
             else
             {
-                var button = sender as Button;
+                var button = sender as SignInButton;
                 button.IsEnabled = true;
                 this.ContentUrl.IsEnabled = true;
             }

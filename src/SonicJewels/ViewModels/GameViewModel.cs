@@ -342,11 +342,10 @@ namespace SonicJewels.ViewModels
         {
             get
             {
-                // TimeSpan ticks are 100 ns units, so one hour is 36,000,000,000 ticks. "hh" shows
-                // only the hours part, without days: 25 hours of play (900,000,000,000 ticks)
-                // prints "01:00:00".
+                // TimeSpan ticks are 100 ns units, so one hour is 36,000,000,000 ticks. The hours
+                // count whole days too: 25 hours of play (900,000,000,000 ticks) prints "25:00:00".
                 TimeSpan ts = new TimeSpan(TotalPlayedTick);
-                return ts.ToString(@"hh\:mm\:ss");
+                return ((int)ts.TotalHours).ToString("00") + ts.ToString(@"\:mm\:ss");
             }
         }
 
@@ -611,7 +610,7 @@ namespace SonicJewels.ViewModels
             }
             set
             {
-                if (Slot != 0)
+                if (value && Slot != 0)
                 {
                     // Going through Slot notifies all three IsSlot properties and refreshes the
                     // current screenshot.
@@ -628,7 +627,7 @@ namespace SonicJewels.ViewModels
             }
             set
             {
-                if (Slot != 1)
+                if (value && Slot != 1)
                 {
                     Slot = 1;
                     RaisePropertyChanged(IsSlot1PropertyName);
@@ -643,7 +642,7 @@ namespace SonicJewels.ViewModels
             }
             set
             {
-                if (Slot != 2)
+                if (value && Slot != 2)
                 {
                     Slot = 2;
                     RaisePropertyChanged(IsSlot2PropertyName);

@@ -395,7 +395,10 @@ namespace SonicJewels.ViewModels
                                 }
                                 else if (parent.ParentId != null)
                                 {
+                                    // The listing goes to a new element for the parent, which then
+                                    // becomes the current folder.
                                     path = string.Format("{0}/files", parent.ParentId);
+                                    parent = new SkyDriveElementViewModel() { Id = parent.ParentId, IsFolder = true };
                                     break;
                                 }
                                 else
@@ -463,6 +466,7 @@ namespace SonicJewels.ViewModels
                             if (args.Error == null && !args.Cancelled)
                             {
                                 client.DownloadCompleted -= handlerCompleted;
+                                client.DownloadProgressChanged -= handlerProgress;
                                 fileDownloaded.ProgressionPercent = 100;
                                 var game = CreateGameViewModelFromStream(file.Name, args.Result);
                                 fileDownloaded.Game = game;
@@ -470,7 +474,7 @@ namespace SonicJewels.ViewModels
                                 // unrecognised file, and the entry is still added with that value.
                                 this.DownloadedSkyDriveFiles.Add(fileDownloaded);
                             }
-                            else
+                            else if (args.Error != null)
                             {
                                 MessageBox.Show(string.Format("error during the download of {0}\n", fileDownloaded.Name) + args.Error.Message);
                             }
@@ -486,10 +490,8 @@ namespace SonicJewels.ViewModels
                     };
                     handlerProgress = (s, args) =>
                     {
-                        // The progress handler detaches on its first call, so only the first
-                        // progress event updates the percentage.
-                        client.DownloadProgressChanged -= handlerProgress;
-
+                        // Every progress event updates the percentage; the handler detaches when
+                        // the download completes.
                         file.ProgressionPercent = (int)args.ProgressPercentage;
 
                         if (progress != null)
@@ -535,7 +537,10 @@ namespace SonicJewels.ViewModels
             var res = Application.GetResourceStream(uri);
             var isoFilename = "Downloads/" + Path.GetFileName(uri.ToString());
             EnsureAllDirectoriesExist();
-            IsolatedStorageHelper.SaveFile(isoFilename, res.Stream);            
+            using (res.Stream)
+            {
+                IsolatedStorageHelper.SaveFile(isoFilename, res.Stream);
+            }
             return this.CreateGame(isoFilename);
         }
 
@@ -584,7 +589,7 @@ namespace SonicJewels.ViewModels
                 }
                 else
                 {
-                    IsolatedStorageHelper.Move(fullFilenameDownloaded, "Games/" + id);
+                    IsolatedStorageHelper.Move(fullFilenameDownloaded, game.IsoStoreFullFilenameToGame);
                 }
             }
             finally
@@ -921,8 +926,8 @@ namespace SonicJewels.ViewModels
                 webClient.OpenReadCompleted -= openReadCompleted;
                 if (e.Error == null && !e.Cancelled)
                 {                    
-                    // The file keeps the name from the URI as typed, query string included.
-                    var filename = System.IO.Path.GetFileName(uri.OriginalString);
+                    // The file keeps the name from the URI as typed, without its query string.
+                    var filename = System.IO.Path.GetFileName(uri.OriginalString.Split('?')[0]);
                     CreateGameViewModelFromStream(filename, e.Result);
                 }
 

@@ -29,9 +29,14 @@ namespace WarioOldies.Controls
 
                     textbox.Foreground = new SolidColorBrush(Colors.Black);
 
-                    // Rewrites the text in the decoded code's own format. Input that Decode
-                    // rejects is marked red and left as typed.
-                    this.Text = gCode.ToString();
+                    // Rewrites the text in the decoded code's own format, once, with the caret
+                    // after it so typing goes on at the end. Input that Decode rejects is marked
+                    // red and left as typed.
+                    if (this.Text != gCode.ToString())
+                    {
+                        this.Text = gCode.ToString();
+                        this.SelectionStart = this.Text.Length;
+                    }
                 }
                 catch
                 {
